@@ -24,6 +24,14 @@ namespace ZalriTra.Pregare {
 		/// 指定されたメッセージを使用して、<see cref="PregareException"/>クラスの新しいインスタンスを初期化します。
 		/// </summary>
 		/// <param name="message">例外の原因を示すメッセージ。</param>
+		public PregareException(string message)
+			: base(message) {
+		}
+
+		/// <summary>
+		/// 指定されたメッセージを使用して、<see cref="PregareException"/>クラスの新しいインスタンスを初期化します。
+		/// </summary>
+		/// <param name="message">例外の原因を示すメッセージ。</param>
 		/// <param name="exc">原因となった例外。</param>
 		public PregareException(string message, Exception exc)
 			: base(message, exc) {
@@ -447,16 +455,6 @@ namespace ZalriTra.Pregare {
 		/// <no-doc/>
 		public PregareInvalidFieldValueException(string description)
 			: base("属性値が無効です。\r\n" + description, null) {
-		}
-	}
-
-	/// <summary>
-	/// 引数に不正な値が指定されていることを示す例外。
-	/// </summary>
-	public class PregareInvalidParameterException : PregareException {
-		/// <no-doc/>
-		public PregareInvalidParameterException(string description)
-			: base("パラメータが無効です。\r\n" + description, null) {
 		}
 	}
 

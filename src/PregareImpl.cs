@@ -11,8 +11,8 @@ namespace ZalriTra.Pregare {
 
     /// <summary>
     /// Client for the Pregare XML-over-HTTP API. Every call except login needs a prior successful
-    /// Login on this instance, because the logged-in flag is kept per instance and is never
-    /// cleared, even by Logout. One instance holds one HTTP client and therefore one session, so
+    /// Login on this instance, because the logged-in flag is kept per instance until Logout
+    /// clears it. One instance holds one HTTP client and therefore one session, so
     /// concurrent use from several threads is not coordinated here.
     /// </summary>
     public class PregareImpl : IPregare {
@@ -484,10 +484,11 @@ namespace ZalriTra.Pregare {
         /// Pregareからログアウトします。
         /// </summary>
         public void Logout() {
-            // Calling Logout when not logged in does nothing. loggedIn is not reset afterwards, so
-            // further calls still pass the local guard and reach the server.
+            // Calling Logout when not logged in does nothing. loggedIn is reset afterwards, so
+            // further calls fail at the local guard without reaching the server.
             if (IsLoggedIn()) {
                 CallPregare(LOGOUT_URL);
+                loggedIn = false;
             }
         }
 
