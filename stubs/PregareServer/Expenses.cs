@@ -48,13 +48,9 @@ namespace PregareServer {
 
         private object SearchExpenses(Call call) {
             return LinesOf(Claim(call)).OrderBy(e => (int)e.Attribute("lineNumber")).Select(e => {
-                var project = Record("Projects", (int)e.Attribute("projectId"));
-                var costItem = Record("CostItems", (int)e.Attribute("costItemId"));
                 var line = Strip(e, "claimId");
-                line.SetAttributeValue("projectName", project.Attribute("name").Value);
-                line.SetAttributeValue("projectCode", project.Attribute("code").Value);
-                line.SetAttributeValue("costItemName", costItem.Attribute("name").Value);
-                line.SetAttributeValue("costItemCode", costItem.Attribute("code").Value);
+                SetCodeAndName(line, "project", Record("Projects", (int)e.Attribute("projectId")));
+                SetCodeAndName(line, "costItem", Record("CostItems", (int)e.Attribute("costItemId")));
                 return line;
             });
         }
@@ -92,12 +88,7 @@ namespace PregareServer {
 
         /// <summary>the claim of the request's "id"; unknown is reason 13</summary>
         private XElement Claim(Call call) {
-            var id = call.Int("id");
-            var claim = Record("ExpenseClaims", id);
-            if (claim == null) {
-                throw new Fault(13, "no such expense claim: " + id);
-            }
-            return claim;
+            return Existing("ExpenseClaims", call.Int("id"), 13);
         }
 
         /// <summary>a new claim of the logged-in user, not yet stored</summary>
@@ -127,13 +118,9 @@ namespace PregareServer {
             for (var i = 0; i < size; i++) {
                 var index = "[" + i + "]";
                 var projectId = call.Int("projectId" + index);
-                if (Record("Projects", projectId) == null) {
-                    throw new Fault(20, "no such project: " + projectId);
-                }
+                Existing("Projects", projectId, 20);
                 var costItemId = call.Int("costItemId" + index);
-                if (Record("CostItems", costItemId) == null) {
-                    throw new Fault(13, "no such cost item: " + costItemId);
-                }
+                Existing("CostItems", costItemId, 13);
                 lines.Add(new XElement("Expense",
                     new XAttribute("lineNumber", call.Int("lineNumber" + index)),
                     new XAttribute("projectId", projectId),
@@ -182,13 +169,9 @@ namespace PregareServer {
                 && projectIds.Contains((int)m.Attribute("projectId"))
                 && Within((string)m.Attribute("workedDate"), from, to)
                 && (timeCategory == null || (string)m.Attribute("timeCategory") == timeCategory)).Select(m => {
-                    var project = Record("Projects", (int)m.Attribute("projectId"));
-                    var resource = Record("Resources", (int)m.Attribute("resourceId"));
                     var manHour = new XElement(m);
-                    manHour.SetAttributeValue("projectCode", project.Attribute("code").Value);
-                    manHour.SetAttributeValue("projectName", project.Attribute("name").Value);
-                    manHour.SetAttributeValue("resourceCode", resource.Attribute("code").Value);
-                    manHour.SetAttributeValue("resourceName", resource.Attribute("name").Value);
+                    SetCodeAndName(manHour, "project", Record("Projects", (int)m.Attribute("projectId")));
+                    SetCodeAndName(manHour, "resource", Record("Resources", (int)m.Attribute("resourceId")));
                     return manHour;
                 });
         }
@@ -205,17 +188,11 @@ namespace PregareServer {
             for (var i = 0; i < size; i++) {
                 var index = "[" + i + "]";
                 var projectId = call.Int("projectId" + index);
-                var project = Record("Projects", projectId);
-                if (project == null) {
-                    throw new Fault(20, "no such project: " + projectId);
-                }
-                if (IsLocked(project)) {
-                    throw new Fault(17, "project is locked: " + project.Attribute("code").Value);
+                if (IsLocked(Existing("Projects", projectId, 20))) {
+                    throw new Fault(17, "project is locked: " + projectId);
                 }
                 var resourceId = call.Int("resourceId" + index);
-                if (Record("Resources", resourceId) == null) {
-                    throw new Fault(13, "no such resource: " + resourceId);
-                }
+                Existing("Resources", resourceId, 13);
                 var date = FormatDate(call.Date("workedDate" + index));
                 if (string.CompareOrdinal(date.Substring(0, 7), Setting("inputClosedMonth")) <= 0) {
                     throw new Fault(18, "input is closed for " + date);

@@ -29,9 +29,7 @@ namespace PregareServer {
         private object ScheduleCheckOut(Call call) {
             var projectId = KnownProject(call);
             var templateId = call.Has("templateId") ? call.Int("templateId") : 1;
-            if (Record("ScheduleTemplates", templateId) == null) {
-                throw new Fault(21, "no such template: " + templateId);
-            }
+            Existing("ScheduleTemplates", templateId, 21);
             if (!ScheduleRows(projectId).Any()) {
                 throw new Fault(22, "no schedule for project " + projectId);
             }
@@ -68,11 +66,7 @@ namespace PregareServer {
 
         /// <summary>the request's projectId; unknown is reason 20</summary>
         private int KnownProject(Call call) {
-            var projectId = call.Int("projectId");
-            if (Record("Projects", projectId) == null) {
-                throw new Fault(20, "no such project: " + projectId);
-            }
-            return projectId;
+            return (int)Existing("Projects", call.Int("projectId"), 20).Attribute("id");
         }
 
         private IEnumerable<XElement> ScheduleRows(int projectId) {
@@ -130,12 +124,7 @@ namespace PregareServer {
 
         /// <summary>the item of the request's id; unknown is reason 13</summary>
         private XElement Item(Call call) {
-            var id = call.Int("id");
-            var item = Record("ProjectItems", id);
-            if (item == null) {
-                throw new Fault(13, "no such project item: " + id);
-            }
-            return item;
+            return Existing("ProjectItems", call.Int("id"), 13);
         }
 
         /// <summary>

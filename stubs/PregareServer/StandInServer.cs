@@ -236,6 +236,21 @@ namespace PregareServer {
             return Table(table).Elements().FirstOrDefault(e => (int)e.Attribute("id") == id);
         }
 
+        /// <summary>the record of the table with that id; unknown is the given reason</summary>
+        private XElement Existing(string table, int id, int reason) {
+            var record = Record(table, id);
+            if (record == null) {
+                throw new Fault(reason, "no such record of " + table + ": " + id);
+            }
+            return record;
+        }
+
+        /// <summary>sets the code and name of the source as prefixCode and prefixName of the record</summary>
+        private static void SetCodeAndName(XElement record, string prefix, XElement source) {
+            record.SetAttributeValue(prefix + "Code", source.Attribute("code").Value);
+            record.SetAttributeValue(prefix + "Name", source.Attribute("name").Value);
+        }
+
         /// <summary>the record of the table with that code, or null</summary>
         private XElement RecordByCode(string table, string code) {
             return Table(table).Elements().FirstOrDefault(e => (string)e.Attribute("code") == code);
@@ -322,7 +337,7 @@ namespace PregareServer {
         /// The stored form of a value of one of the attribute types, or null if it doesn't fit the
         /// type. Dates take yyyy/MM/dd with or without the time and are stored with it.
         /// </summary>
-        private static string Normalize(string type, string value) {
+        internal static string Normalize(string type, string value) {
             if (type == "String" || value == "") {
                 return value;
             }
@@ -383,24 +398,21 @@ namespace PregareServer {
         }
 
         public int Int(string name) {
-            int value;
-            if (!int.TryParse(Form[name], NumberStyles.Integer, CultureInfo.InvariantCulture, out value)) {
-                throw new Fault(1, name + ": not a number: " + Form[name]);
-            }
-            return value;
+            return int.Parse(Number(name, "Integer"), CultureInfo.InvariantCulture);
         }
 
         public long Long(string name) {
-            long value;
-            if (!long.TryParse(Form[name], NumberStyles.Integer, CultureInfo.InvariantCulture, out value)) {
-                throw new Fault(1, name + ": not a number: " + Form[name]);
-            }
-            return value;
+            return long.Parse(Number(name, "Long"), CultureInfo.InvariantCulture);
         }
 
         public double Double(string name) {
-            double value;
-            if (!double.TryParse(Form[name], NumberStyles.Float, CultureInfo.InvariantCulture, out value)) {
+            return double.Parse(Number(name, "Double"), CultureInfo.InvariantCulture);
+        }
+
+        /// <summary>the parameter's value as a number of the type; one that isn't is reason 1</summary>
+        private string Number(string name, string type) {
+            var value = string.IsNullOrEmpty(Form[name]) ? null : StandInServer.Normalize(type, Form[name]);
+            if (value == null) {
                 throw new Fault(1, name + ": not a number: " + Form[name]);
             }
             return value;
