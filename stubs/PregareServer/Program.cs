@@ -14,13 +14,14 @@ namespace PregareServer {
         /// </summary>
         private static int Main(string[] args) {
             string url = "http://127.0.0.1:8080/PREGARE/", dataFile = null, basicAuth = null;
-            for (var i = 0; i + 1 < args.Length; i += 2) {
-                if (args[i] == "--url") {
-                    url = args[i + 1];
-                } else if (args[i] == "--data") {
-                    dataFile = args[i + 1];
-                } else if (args[i] == "--basic-auth") {
-                    basicAuth = args[i + 1];
+            for (var i = 0; i < args.Length; i += 2) {
+                var value = i + 1 < args.Length ? args[i + 1] : null;
+                if (args[i] == "--url" && value != null) {
+                    url = value;
+                } else if (args[i] == "--data" && value != null) {
+                    dataFile = value;
+                } else if (args[i] == "--basic-auth" && value != null) {
+                    basicAuth = value;
                 } else {
                     Console.Error.WriteLine("usage: PregareServer.exe [--url URL] [--data FILE] [--basic-auth USER:PASSWORD]");
                     return 2;
