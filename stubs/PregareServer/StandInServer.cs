@@ -324,7 +324,7 @@ namespace PregareServer {
             return date.ToString("yyyy/MM/dd", CultureInfo.InvariantCulture);
         }
 
-        private static bool TryDate(string s, out DateTime date) {
+        internal static bool TryDate(string s, out DateTime date) {
             return DateTime.TryParseExact(s, "yyyy/MM/dd", CultureInfo.InvariantCulture, DateTimeStyles.None, out date);
         }
 
@@ -420,7 +420,7 @@ namespace PregareServer {
 
         public DateTime Date(string name) {
             DateTime value;
-            if (!DateTime.TryParseExact(Form[name], "yyyy/MM/dd", CultureInfo.InvariantCulture, DateTimeStyles.None, out value)) {
+            if (!StandInServer.TryDate(Form[name], out value)) {
                 throw new Fault(1, name + ": not a date: " + Form[name]);
             }
             return value;
