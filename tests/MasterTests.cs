@@ -68,7 +68,10 @@ namespace ZalriTra.Pregare.Tests {
             Assert.False(projects[0].Attributes.ContainsKey("rank"));
 
             Assert.Equal(new[] { "P001", "P003" }, pregare.GetProjectList(2).Select(p => p.Code));
-            Assert.Equal(4, pregare.GetProjectList(0).Length);
+            var all = pregare.GetProjectList(0, "customer");
+            Assert.Equal(4, all.Length);
+            Assert.Equal("P004", all[3].Code);
+            Assert.Equal("", all[3].Attributes["customer"]);
         }
 
         [Fact]

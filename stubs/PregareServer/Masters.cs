@@ -77,7 +77,17 @@ namespace PregareServer {
             } else {
                 projects = Filter(call, "project", projects);
             }
-            return projects.Select(p => WithAttributes(p, call.All("attributeNames"), "members"));
+            var types = ProjectAttributeTypes();
+            return projects.Select(p => WithAttributes(p, call.All("attributeNames"), types, "members"));
+        }
+
+        /// <summary>the types of the custom attributes that projects hold, by name</summary>
+        private Dictionary<string, string> ProjectAttributeTypes() {
+            var types = new Dictionary<string, string>();
+            foreach (var custom in Table("Projects").Elements().Elements("Attributes").Elements()) {
+                types[(string)custom.Attribute("name")] = (string)custom.Attribute("type");
+            }
+            return types;
         }
 
         /// <summary>
@@ -87,8 +97,9 @@ namespace PregareServer {
             var resourceCode = (string)call.User.Attribute("resourceCode");
             var projects = Table("Projects").Elements().Where(p =>
                 ((string)p.Attribute("members")).Split(' ').Contains(resourceCode));
+            var types = ProjectAttributeTypes();
             return Filter(call, "project", projects)
-                .Select(p => WithAttributes(p, call.All("attributeNames"), "members"));
+                .Select(p => WithAttributes(p, call.All("attributeNames"), types, "members"));
         }
 
         /// <summary>

@@ -78,13 +78,14 @@ namespace PregareServer {
         #region project items
 
         private object GetProjectItem(Call call) {
-            return WithAttributes(Item(call), call.All("attributeNames"));
+            return WithAttributes(Item(call), call.All("attributeNames"), ItemTypes());
         }
 
         private object SearchProjectItems(Call call) {
             var projectId = KnownProject(call);
+            var types = ItemTypes();
             return Table("ProjectItems").Elements().Where(i => (int)i.Attribute("projectId") == projectId)
-                .Select(i => WithAttributes(i, call.All("attributeNames")));
+                .Select(i => WithAttributes(i, call.All("attributeNames"), types));
         }
 
         /// <summary>
@@ -122,6 +123,12 @@ namespace PregareServer {
             return null;
         }
 
+        /// <summary>the types of the custom fields that project items have, by name</summary>
+        private Dictionary<string, string> ItemTypes() {
+            return Table("ProjectItemFields").Elements()
+                .ToDictionary(f => (string)f.Attribute("name"), f => (string)f.Attribute("type"));
+        }
+
         /// <summary>the item of the request's id; unknown is reason 13</summary>
         private XElement Item(Call call) {
             return Existing("ProjectItems", call.Int("id"), 13);
@@ -132,8 +139,7 @@ namespace PregareServer {
         /// field is reason 2, an itemDate or custom value of the wrong type 27, an empty name 25.
         /// </summary>
         private void SetItem(Call call, XElement item) {
-            var types = Table("ProjectItemFields").Elements()
-                .ToDictionary(f => (string)f.Attribute("name"), f => (string)f.Attribute("type"));
+            var types = ItemTypes();
             var values = new Dictionary<string, string>();
             foreach (var key in call.Form.AllKeys.Where(k => !ITEM_KEYS.Contains(k))) {
                 if (!ITEM_FIELDS.Contains(key) && !types.ContainsKey(key)) {

@@ -307,12 +307,19 @@ namespace PregareServer {
             }
         }
 
-        /// <summary>a copy of the record with only the named custom attributes</summary>
-        private static XElement WithAttributes(XElement record, string[] names, params string[] strip) {
+        /// <summary>
+        /// a copy of the record with the named custom attributes that its kind defines in types,
+        /// empty where the record holds no value
+        /// </summary>
+        private static XElement WithAttributes(XElement record, string[] names, IDictionary<string, string> types,
+            params string[] strip) {
             var copy = Strip(record, strip);
             copy.Elements("Attributes").Remove();
-            copy.Add(new XElement("Attributes", record.Elements("Attributes").Elements()
-                .Where(a => names.Contains((string)a.Attribute("name")))));
+            copy.Add(new XElement("Attributes", names.Where(types.ContainsKey).Distinct().Select(name =>
+                new XElement("Attribute", new XAttribute("name", name), new XAttribute("type", types[name]),
+                    new XAttribute("value", record.Elements("Attributes").Elements()
+                        .Where(a => (string)a.Attribute("name") == name)
+                        .Select(a => (string)a.Attribute("value")).FirstOrDefault() ?? "")))));
             return copy;
         }
 

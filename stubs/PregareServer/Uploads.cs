@@ -25,8 +25,8 @@ namespace PregareServer {
         private object UpsertByCsv(Call call, string table, string element) {
             var fields = (call.Text("fields") ?? "").Split(',');
             var types = new Dictionary<string, string>(PROJECT_FIELDS);
-            foreach (var custom in Table("Projects").Elements().Elements("Attributes").Elements()) {
-                types[(string)custom.Attribute("name")] = (string)custom.Attribute("type");
+            foreach (var custom in ProjectAttributeTypes()) {
+                types[custom.Key] = custom.Value;
             }
             var unknown = fields.FirstOrDefault(f => !types.ContainsKey(f));
             if (unknown != null) {
