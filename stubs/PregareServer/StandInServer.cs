@@ -45,6 +45,9 @@ namespace PregareServer {
 
         private Thread thread;
 
+        /// <summary>set by Stop before the listener closes</summary>
+        private volatile bool stopping;
+
         /// <summary>
         /// Creates a server for the given base URL; dataFile defaults to the data.xml in the
         /// program's folder, and basicAuth (USER:PASSWORD) makes every request need those credentials.
@@ -118,6 +121,7 @@ namespace PregareServer {
         /// Stops listening and waits for the serving thread to end.
         /// </summary>
         public void Stop() {
+            stopping = true;
             listener.Close();
             thread.Join();
         }
@@ -127,7 +131,7 @@ namespace PregareServer {
                 HttpListenerContext context;
                 try {
                     context = listener.GetContext();
-                } catch (Exception) when (!listener.IsListening) {
+                } catch (Exception) when (stopping) {
                     return;
                 }
                 try {
