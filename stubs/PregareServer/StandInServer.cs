@@ -288,9 +288,13 @@ namespace PregareServer {
             if (attribute != null) {
                 return attribute.Value;
             }
-            var custom = record.Elements("Attributes").Elements()
-                .FirstOrDefault(a => (string)a.Attribute("name") == name);
+            var custom = Custom(record, name);
             return custom == null ? null : (string)custom.Attribute("value");
+        }
+
+        /// <summary>the custom attribute of the record with that name, or null</summary>
+        private static XElement Custom(XElement record, string name) {
+            return record.Elements("Attributes").Elements().FirstOrDefault(a => (string)a.Attribute("name") == name);
         }
 
         /// <summary>
@@ -302,7 +306,7 @@ namespace PregareServer {
                 attributes = new XElement("Attributes");
                 record.Add(attributes);
             }
-            var custom = attributes.Elements().FirstOrDefault(a => (string)a.Attribute("name") == name);
+            var custom = Custom(record, name);
             if (custom == null) {
                 attributes.Add(new XElement("Attribute", new XAttribute("name", name),
                     new XAttribute("type", type), new XAttribute("value", value)));
@@ -321,9 +325,7 @@ namespace PregareServer {
             copy.Elements("Attributes").Remove();
             copy.Add(new XElement("Attributes", names.Where(types.ContainsKey).Distinct().Select(name =>
                 new XElement("Attribute", new XAttribute("name", name), new XAttribute("type", types[name]),
-                    new XAttribute("value", record.Elements("Attributes").Elements()
-                        .Where(a => (string)a.Attribute("name") == name)
-                        .Select(a => (string)a.Attribute("value")).FirstOrDefault() ?? "")))));
+                    new XAttribute("value", (string)Custom(record, name)?.Attribute("value") ?? "")))));
             return copy;
         }
 
