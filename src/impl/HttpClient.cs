@@ -121,17 +121,20 @@ namespace ZalriTra.Pregare.impl {
                 // ProtocolError is the only status that carries a response object; for the other
                 // statuses e.Response may be null, so it is read only here.
                 if (e.Status == WebExceptionStatus.ProtocolError) {
-                    var res = (HttpWebResponse)e.Response;
-                    var statusCode = res.StatusCode;
-                    if (statusCode == HttpStatusCode.Unauthorized) {
-                        // The responding URL and the WWW-Authenticate header go into the
-                        // exception, so a caller can see which realm and scheme the server asked
-                        // for and supply a Credential.
-                        var resUrl = res.ResponseUri;
-                        var authenticate = res.GetResponseHeader("WWW-Authenticate");
-                        throw new PregareUnauthorizedException(resUrl, authenticate, e);
-                    } else if (statusCode == HttpStatusCode.NotFound) {
-                        throw new PregareInvalidUrlException(e);
+                    // The error response is closed when it has been read, so that its pooled
+                    // connection is released for later requests.
+                    using (var res = (HttpWebResponse)e.Response) {
+                        var statusCode = res.StatusCode;
+                        if (statusCode == HttpStatusCode.Unauthorized) {
+                            // The responding URL and the WWW-Authenticate header go into the
+                            // exception, so a caller can see which realm and scheme the server asked
+                            // for and supply a Credential.
+                            var resUrl = res.ResponseUri;
+                            var authenticate = res.GetResponseHeader("WWW-Authenticate");
+                            throw new PregareUnauthorizedException(resUrl, authenticate, e);
+                        } else if (statusCode == HttpStatusCode.NotFound) {
+                            throw new PregareInvalidUrlException(e);
+                        }
                     }
                 } else if (e.Status == WebExceptionStatus.TrustFailure) {
                     throw new PregareTrustFailuerException(e);
