@@ -98,8 +98,7 @@ namespace ZalriTra.Pregare.impl {
             // Any transport failure is turned into a PregareException by CallPregareRaw before
             // parsing. A response with an error code in its Result element throws in
             // ParsePregareResponse, so callers only ever get back a successful document.
-            var webres = this.CallPregareRaw(url, requestParams);
-            return this.ParsePregareResponse(webres);
+            return this.ParsePregareResponse(this.CallPregareRaw(url, requestParams));
         }
 
         /// <summary>
@@ -210,10 +209,9 @@ namespace ZalriTra.Pregare.impl {
         /// <param name="webreq">webrequest not filled</param>
         /// <param name="requestParams">request parameters</param>
         private void WriteParameters(WebRequest webreq, RequestParam[] requestParams) {
-            var paramString = this.MakeParameterString(requestParams);
             // ContentLength must be the byte count of the UTF-8 body, not the character count;
             // multibyte text such as Japanese makes the two differ.
-            var utf8 = Encoding.UTF8.GetBytes(paramString);
+            var utf8 = Encoding.UTF8.GetBytes(this.MakeParameterString(requestParams));
             webreq.ContentLength = utf8.Length;
             var requestStream = webreq.GetRequestStream();
             requestStream.Write(utf8, 0, utf8.Length);
@@ -377,8 +375,7 @@ namespace ZalriTra.Pregare.impl {
             var nodes = document.GetElementsByTagName("Result");
             var sb = new StringBuilder();
             foreach (XmlNode node in nodes) {
-                var errorText = node.InnerText;
-                sb.AppendLine(errorText);
+                sb.AppendLine(node.InnerText);
             }
             // Line endings are normalised to CRLF. Removing CR first keeps CRLF input from
             // becoming CRCRLF, so "a\r\nb" and "a\nb" both end up as "a\r\nb".
