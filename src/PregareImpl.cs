@@ -142,8 +142,7 @@ namespace ZalriTra.Pregare {
             XmlNodeList nl = document.GetElementsByTagName("Result");
             StringBuilder csv = new StringBuilder();
             foreach (XmlNode elem in nl) {
-                string result = elem.InnerText;
-                csv.AppendLine(result);
+                csv.AppendLine(elem.InnerText);
             }
             csv.Replace("\r", "");
             csv.Replace("\n", "\r\n");
@@ -454,8 +453,7 @@ namespace ZalriTra.Pregare {
             XmlNodeList nl = document.GetElementsByTagName("User");
             // Assumes the response has at least one User element. A response without one leads to
             // a NullReferenceException in GetUserFromXmlNode.
-            XmlNode node = nl[0];
-            return GetUserFromXmlNode(node);
+            return GetUserFromXmlNode(nl[0]);
         }
 
         private LoginUser GetUserFromXmlNode(XmlNode elem) {
@@ -550,8 +548,7 @@ namespace ZalriTra.Pregare {
         /// </summary>
         private int GetExpenseClaimIdFromXml(XmlDocument document) {
             XmlNodeList nl = document.GetElementsByTagName("ExpenseClaim");
-            XmlNode node = nl[0];
-            return ParseInt(node.Attributes["id"].Value);
+            return ParseInt(nl[0].Attributes["id"].Value);
         }
 
         // for 1.0.1.1
@@ -606,8 +603,7 @@ namespace ZalriTra.Pregare {
 
         private ExpenseClaim GetExpenseClaimFromXml(XmlDocument document) {
             XmlNodeList nl = document.GetElementsByTagName("ExpenseClaim");
-            XmlNode node = nl[0];
-            return GetExpenseClaimFromXmlNode(node);
+            return GetExpenseClaimFromXmlNode(nl[0]);
         }
 
         private ExpenseClaim[] GetExpenseClaimListFromXml(XmlDocument document) {
@@ -1243,8 +1239,7 @@ namespace ZalriTra.Pregare {
 
         private Settings GetSystemSettingsFromXml(XmlDocument document) {
             XmlNodeList nl = document.GetElementsByTagName("Settings");
-            XmlNode node = nl[0];
-            return GetSystemSettingsFromXmlNode(node);
+            return GetSystemSettingsFromXmlNode(nl[0]);
         }
 
         private Settings GetSystemSettingsFromXmlNode(XmlNode elem) {
@@ -1547,10 +1542,9 @@ namespace ZalriTra.Pregare {
 
             XmlDocument response = CallPregare(CREATE_PROJECT_ITEM_URL, requestParams.ToArray());
 
-            var items = GetProjectItemListFromXml(response);
             // Expects the server to echo back the created item. An empty response throws
             // IndexOutOfRangeException.
-            return items[0];
+            return GetProjectItemListFromXml(response)[0];
         }
 
         /// <summary>
@@ -1577,8 +1571,7 @@ namespace ZalriTra.Pregare {
 
             XmlDocument response = CallPregare(UPDATE_PROJECT_ITEM_URL, requestParams.ToArray());
 
-            var items = GetProjectItemListFromXml(response);
-            return items[0];
+            return GetProjectItemListFromXml(response)[0];
         }
 
         /// <summary>
