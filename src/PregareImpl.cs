@@ -1391,7 +1391,7 @@ namespace ZalriTra.Pregare {
             // When no template is given, the parameter is omitted and the server chooses its
             // default template.
             if (templateId != null) {
-                requestParams.Add(new RequestParam("templateId", (int)templateId));
+                requestParams.Add(new RequestParam("templateId", templateId));
             }
 
             CallPregare(SCHEDULE_CHECKOUT_URL, requestParams.ToArray());
